@@ -82,7 +82,7 @@ namespace aqua.ProcessEngine.CommonLib
 
         public void AddExecutionAttachment(Byte[] _content, String _fileName, String _fileExtension)
         {
-            aqua.ProcessEngine.WebServiceProxy.HostedFile _hostedFile = new aqua.ProcessEngine.WebServiceProxy.HostedFile();
+            HostedFile _hostedFile = new HostedFile();
             _hostedFile.Id = 0;
             _hostedFile.Data = _content;
             // FileSize is taken from the array, so a null _content throws here before anything is
