@@ -23,7 +23,7 @@ namespace aqua.ProcessEngine.PowerShell.Agent.Gui
 		private Label					_KeepAliveLabel;
 		private Label					_ExecutionLabel;
 		private TextBox					_KeepAliveTextBox;
-		private ListBox					_ExecutionTextBox;
+		private ListBox					_ExecutionListBox;
 		private NotifyIcon				SystemTrayIcon;
 		private ContextMenuStrip		_ContextMenuStrip;
 		private ToolStripMenuItem		ToolStripMenuItemShutdown;
@@ -44,7 +44,7 @@ namespace aqua.ProcessEngine.PowerShell.Agent.Gui
 			else
 			{
 				_KeepAliveTextBox.Text = "Error in Configuration.";
-				_ExecutionTextBox.Items.Add( "Check logs for details." );
+				_ExecutionListBox.Items.Add( "Check logs for details." );
 			}
 
 			Icon					= global::aquaAgentPowerShell.Properties.Resources.agentShellIco;
@@ -80,7 +80,7 @@ namespace aqua.ProcessEngine.PowerShell.Agent.Gui
 				{
 					if ( IsHandleCreated )
 					{
-						_ExecutionTextBox.Invoke( new UpdateExecutionTextCallback( UpdateExecutionText ), new object[] { _msg } );
+						_ExecutionListBox.Invoke( new UpdateExecutionTextCallback( UpdateExecutionText ), new object[] { _msg } );
 					}
 					else
 					{
@@ -100,10 +100,10 @@ namespace aqua.ProcessEngine.PowerShell.Agent.Gui
 		{
 			// Newest entry goes on top, so trimming removes the oldest from the bottom. With a
 			// limit of 100, the 101st message drops the last line.
-			_ExecutionTextBox.Items.Insert( 0, DateTime.Now.ToLongTimeString() + ": " + _execText );
-			while ( _ExecutionTextBox.Items.Count > AgentConfiguration.MaxGUILogEntries )
+			_ExecutionListBox.Items.Insert( 0, DateTime.Now.ToLongTimeString() + ": " + _execText );
+			while ( _ExecutionListBox.Items.Count > AgentConfiguration.MaxGUILogEntries )
 			{
-				_ExecutionTextBox.Items.RemoveAt( _ExecutionTextBox.Items.Count - 1 );
+				_ExecutionListBox.Items.RemoveAt( _ExecutionListBox.Items.Count - 1 );
 			}
 		}
 
@@ -208,7 +208,7 @@ namespace aqua.ProcessEngine.PowerShell.Agent.Gui
 			this._KeepAliveLabel		= new System.Windows.Forms.Label();
 			this._ExecutionLabel		= new System.Windows.Forms.Label();
 			this._KeepAliveTextBox		= new System.Windows.Forms.TextBox();
-			this._ExecutionTextBox		= new System.Windows.Forms.ListBox();
+			this._ExecutionListBox		= new System.Windows.Forms.ListBox();
 			this.SystemTrayIcon			= new System.Windows.Forms.NotifyIcon( this.components );
 			this._ContextMenuStrip		= new System.Windows.Forms.ContextMenuStrip( this.components );
 			this.ToolStripMenuItemShutdown = new System.Windows.Forms.ToolStripMenuItem();
@@ -242,14 +242,14 @@ namespace aqua.ProcessEngine.PowerShell.Agent.Gui
 			this._KeepAliveTextBox.Size		= new System.Drawing.Size( 263, 20 );
 			this._KeepAliveTextBox.TabIndex	= 2;
 					// 
-					// _ExecutionTextBox
+					// _ExecutionListBox
 					// 
-			this._ExecutionTextBox.Anchor	= ( (AnchorStyles)( ( ( AnchorStyles.Top | AnchorStyles.Bottom )
+			this._ExecutionListBox.Anchor	= ( (AnchorStyles)( ( ( AnchorStyles.Top | AnchorStyles.Bottom )
 			   | AnchorStyles.Left ) | AnchorStyles.Right ) );
-			this._ExecutionTextBox.Location = new System.Drawing.Point( 109, 32 );
-			this._ExecutionTextBox.Name		= "_ExecutionTextBox";
-			this._ExecutionTextBox.Size		= new System.Drawing.Size( 263, 199 );
-			this._ExecutionTextBox.TabIndex = 3;
+			this._ExecutionListBox.Location = new System.Drawing.Point( 109, 32 );
+			this._ExecutionListBox.Name		= "_ExecutionListBox";
+			this._ExecutionListBox.Size		= new System.Drawing.Size( 263, 199 );
+			this._ExecutionListBox.TabIndex = 3;
 					// 
 					// SystemTrayIcon
 					// 
@@ -278,7 +278,7 @@ namespace aqua.ProcessEngine.PowerShell.Agent.Gui
 			this.AutoScaleMode					= System.Windows.Forms.AutoScaleMode.Font;
 			this.BackColor						= System.Drawing.Color.White;
 			this.ClientSize						= new System.Drawing.Size( 384, 248 );
-			this.Controls.Add( this._ExecutionTextBox );
+			this.Controls.Add( this._ExecutionListBox );
 			this.Controls.Add( this._KeepAliveTextBox );
 			this.Controls.Add( this._ExecutionLabel );
 			this.Controls.Add( this._KeepAliveLabel );

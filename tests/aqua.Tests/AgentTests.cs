@@ -88,7 +88,7 @@ namespace aqua.Tests
                 _form.AddLog("KEEPALIVE failed: no server", true);
 
                 Assert.EndsWith(": KEEPALIVE failed: no server", _form.Controls["_KeepAliveTextBox"].Text);
-                String[] _lines = ((ListBox)_form.Controls["_ExecutionTextBox"]).Items.Cast<String>().ToArray();
+                String[] _lines = ((ListBox)_form.Controls["_ExecutionListBox"]).Items.Cast<String>().ToArray();
                 Assert.Equal(3, _lines.Length);
                 Assert.EndsWith(": four", _lines[0]);
                 Assert.EndsWith(": two", _lines[2]);
@@ -189,7 +189,7 @@ namespace aqua.Tests
 
         public String KeepAliveText { get { return OnWindow(() => _Form.Controls["_KeepAliveTextBox"].Text); } }
 
-        public String[] ExecutionLines { get { return OnWindow(() => ((ListBox)_Form.Controls["_ExecutionTextBox"]).Items.Cast<String>().ToArray()); } }
+        public String[] ExecutionLines { get { return OnWindow(() => ((ListBox)_Form.Controls["_ExecutionListBox"]).Items.Cast<String>().ToArray()); } }
 
         /// <summary>
         /// Closes the window as a user does, and returns when the program's run has ended
